@@ -3,6 +3,7 @@ using BepInEx.Logging;
 using BepInEx.Unity.IL2CPP;
 using BepInEx.Core.Logging.Interpolation;
 using HarmonyLib;
+using SentrySound.Config;
 
 namespace SentrySound;
 

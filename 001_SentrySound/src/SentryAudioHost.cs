@@ -8,6 +8,7 @@ using Il2CppInterop.Runtime.Attributes;
 using SentrySound.Core;
 using UnityEngine;
 using BepInEx;
+using SentrySound.Config;
 
 /// <summary>Owns all playback so sentries do not compete for Unity's pooled native audio sources.</summary>
 internal sealed class SentryAudioHost : MonoBehaviour
