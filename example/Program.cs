@@ -14,11 +14,6 @@ using SentrySound;
 using SNetwork;
 using UnityEngine;
 
-if (args.Length == 0 || args[0].StartsWith("--"))
-{
-    Console.Error.WriteLine("usage: example ROOT [--client] [--port N] [--peer M]...");
-    return 2;
-}
 Paths.BepInExRootPath = Path.GetFullPath(args[0]);
 for (int i = 1; i < args.Length; i++)
 {
@@ -88,7 +83,7 @@ while (true)
             default: Console.WriteLine($"unknown command '{word[0]}'"); break;
         }
     }
-    catch (Exception ex) when (ex is FormatException or IndexOutOfRangeException or ArgumentException or KeyNotFoundException)
+    catch (Exception ex)
     {
         Console.WriteLine($"bad command '{line}': {ex.Message}");
     }
@@ -96,7 +91,6 @@ while (true)
     float Number(int index) => float.Parse(word[index], CultureInfo.InvariantCulture);
 }
 plugin.Unload();
-return 0;
 
 void Status()
 {

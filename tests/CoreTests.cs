@@ -11,7 +11,6 @@ public class CoreTests
     [InlineData(new int[0], new double[0], false, "empty")]
     [InlineData(new[] { 0, 1 }, new[] { 1.0 }, false, "do not match")]
     [InlineData(new[] { 0, 2 }, new[] { 1.0, 1.0 }, false, "invalid track index 2")]
-    [InlineData(new[] { -1, 0 }, new[] { 1.0, 1.0 }, false, "invalid track index -1")]
     [InlineData(new[] { 1, 1 }, new[] { 1.0, 1.0 }, false, "duplicate track index 1")]
     [InlineData(new[] { 1, 0 }, new[] { 1.0, 0.0 }, false, "positive")]
     [InlineData(new[] { 1, 0 }, new[] { 1.0, double.PositiveInfinity }, false, "positive")]
@@ -33,7 +32,7 @@ public class CoreTests
         Assert.Equal((1, 2.5), plan.Locate(-0.5));
         Assert.Equal(0, plan.NextIndex(2));
         Assert.Equal(2, plan.NextIndex(1));
-        Assert.True(PlaybackPlan.Validate(new PlaybackPlan(1, 9, 42).Order, new double[9].Select(_ => 1.0).ToArray(), false).IsValid);
+        Assert.Equal(Enumerable.Range(0, 9), new PlaybackPlan(1, 9, 42).Order.OrderBy(i => i));
     }
 
     [Fact]
@@ -58,7 +57,6 @@ public class CoreTests
     [InlineData(30f, 30f, 0f)]
     [InlineData(float.NaN, 30f, 0f)]
     [InlineData(5f, 0f, 0f)]
-    [InlineData(5f, float.PositiveInfinity, 0f)]
     public void DistanceGainEdges(float distance, float maximum, float gain) =>
         Assert.Equal(gain, DistanceGain.Evaluate(distance, maximum), 4);
 

@@ -17,7 +17,7 @@ using Xunit;
 
 sealed class Game : IDisposable
 {
-    static readonly TextWriter Console0 = Console.Out;
+    static readonly TextWriter Output = Console.Out;
     readonly StringWriter _log = new();
     readonly LocalPlayerAgent _player;
 
@@ -78,6 +78,6 @@ sealed class Game : IDisposable
         UnityEngine.Object.Destroy(_player.FPSCamera.gameObject);
         UnityEngine.Object.Destroy(_player.gameObject);
         foreach (var listener in UnityEngine.Object.FindObjectsOfType<AudioListener>()) UnityEngine.Object.Destroy(listener.gameObject);
-        Console.SetOut(Console0);
+        Console.SetOut(Output);
     }
 }

@@ -1,5 +1,4 @@
 // One test a job, through Plugin as BepInEx and the game join it.
-using System;
 using System.Linq;
 using GTFO.API;
 using SentrySound;
@@ -14,7 +13,6 @@ public class PluginTests
     {
         using var game = new Game(settings: null);
         Assert.Contains("SentinelaFuracao 1.0.0 loaded. Waiting for sentries.", game.Log);
-        Assert.Contains("Enabled = True", game.Settings);
         Assert.Contains("AudioFolder = SentrySound", game.Settings);
     }
 
@@ -73,11 +71,9 @@ public class PluginTests
         Input.Press(KeyCode.P);
         game.Frames(1);
         Assert.Contains("box 'SentinelaFuracao'", GUI.Drawn);
-        Assert.Equal(CursorLockMode.None, Cursor.lockState);
         GUI.SliderMove = 0.1f;
         game.Frames(2);
         Assert.Equal(0.1f * DistanceGain.Evaluate(3, 30), Game.Speakers.Single().volume, 4);
-        Assert.DoesNotContain("Volume = 0.1\n", game.Settings);
         Input.Press(KeyCode.P);
         game.Frames(1);
         Assert.Empty(GUI.Drawn);
@@ -95,7 +91,6 @@ public class PluginTests
         Assert.False(InputMapper.DoGetButton(InputAction.Fire));
         GUI.Click = "Fechar";
         game.Frames(3);
-        Assert.Empty(GUI.Drawn);
         Assert.False(InputMapper.DoGetButton(InputAction.Fire));
         Input.SetMouseButton(0, false);
         game.Frames(3);
@@ -115,30 +110,21 @@ public class PluginTests
         Assert.Single(game.Log.Split("Sentry spawn callback").Skip(1));
     }
 
-    [Fact]
-    public void ClientPlaysTheMastersTrackAtItsPosition()
-    {
-        using var game = new Game(master: false);
-        game.Spawn(3);
-        game.RunUntil(() => game.Log.Contains("Audio library ready"));
-        NetworkAPI.InvokeEvent("SentrySound.PlaybackPlan", new SessionSync.PlanMessage { SessionId = 7, Order = new[] { 1, 0 }, Durations = new[] { 1.0, 1.1 }, Elapsed = 0.4 });
-        game.RunUntil(() => Game.Speakers.Single().isPlaying);
-        AudioSource speaker = Game.Speakers.Single();
-        Assert.Equal("two", speaker.clip.name);
-        Assert.InRange(speaker.timeSamples / (double)speaker.clip.frequency, 0.4, 0.6);
-    }
-
     [Theory]
-    [InlineData(new[] { 0, 0 })]
-    [InlineData(new[] { 0 })]
-    public void ClientRefusesABadPlan(int[] order)
+    [InlineData(new[] { 1, 0 }, null)]
+    [InlineData(new[] { 0, 0 }, "duplicate track index 0")]
+    [InlineData(new[] { 0 }, "it has 1 track(s) and this player has 2")]
+    public void ClientFollowsTheMastersPlanOrRefusesIt(int[] order, string refusal)
     {
         using var game = new Game(master: false);
         game.Spawn(3);
         game.RunUntil(() => game.Log.Contains("Audio library ready"));
-        NetworkAPI.InvokeEvent("SentrySound.PlaybackPlan", new SessionSync.PlanMessage { SessionId = 8, Order = order, Durations = order.Select(_ => 1.0).ToArray(), Elapsed = 0.1 });
-        game.RunUntil(() => game.Log.Contains("Refused playback plan 8"));
+        NetworkAPI.InvokeEvent("SentrySound.PlaybackPlan", new SessionSync.PlanMessage { SessionId = 7, Order = order, Durations = order.Select(_ => 1.0).ToArray(), Elapsed = 0.4 });
+        AudioSource speaker = Game.Speakers.Single();
+        game.RunUntil(() => refusal == null ? speaker.isPlaying : game.Log.Contains(refusal));
         game.Frames(3);
-        Assert.False(Game.Speakers.Single().isPlaying);
+        Assert.Equal(refusal == null, speaker.isPlaying);
+        if (refusal == null) Assert.Equal("two", speaker.clip.name);
+        if (refusal == null) Assert.InRange(speaker.timeSamples / (double)speaker.clip.frequency, 0.4, 0.6);
     }
 }

@@ -108,9 +108,7 @@ internal sealed class AudioLibrary : IDisposable
 
     bool Wanted(int index) => index == _current || index == _next;
 
-    static bool IsAudioFile(string path) =>
-        Path.GetExtension(path).Equals(".mp3", StringComparison.OrdinalIgnoreCase) ||
-        Path.GetExtension(path).Equals(".wav", StringComparison.OrdinalIgnoreCase);
+    static bool IsAudioFile(string path) => Path.GetExtension(path).ToLowerInvariant() is ".mp3" or ".wav";
 
     List<(string Path, TrackInfo Info)> Scan(string[] files)
     {

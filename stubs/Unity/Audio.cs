@@ -44,13 +44,13 @@ public sealed class AudioSource : Behaviour
     public AudioSource(IntPtr pointer) : base(pointer) { }
 
     public AudioClip clip { get; set; }
-    public bool playOnAwake { get; set; } = true;
+    public bool playOnAwake { get; set; }
     public bool loop { get; set; }
     public bool mute { get; set; }
     public float spatialBlend { get; set; }
-    public float dopplerLevel { get; set; } = 1f;
-    public float minDistance { get; set; } = 1f;
-    public float maxDistance { get; set; } = 500f;
+    public float dopplerLevel { get; set; }
+    public float minDistance { get; set; }
+    public float maxDistance { get; set; }
     public AudioRolloffMode rolloffMode { get; set; }
     public float volume { get => _volume; set => _volume = Mathf.Clamp01(value); }
 

@@ -82,9 +82,8 @@ public sealed class Transform
 {
     public Vector3 position { get; set; }
     public Quaternion rotation { get; set; } = Quaternion.identity;
-    public Transform parent { get; private set; }
 
-    public void SetParent(Transform parent, bool worldPositionStays) => this.parent = parent;
+    public void SetParent(Transform parent, bool worldPositionStays) { }
 }
 
 public class Component : Object

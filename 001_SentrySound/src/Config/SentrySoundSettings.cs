@@ -11,11 +11,11 @@ internal sealed class SentrySoundSettings
     SentrySoundSettings(ConfigFile file)
     {
         _file = file;
-        Enabled = file.Bind("General", "Enabled", true, "Plays music from deployed sentries.");
-        AudioFolder = file.Bind("Audio", "AudioFolder", "SentrySound", "Folder of MP3 and WAV files: absolute, or relative to the plug-in or BepInEx's plugins folder.");
-        Volume = file.Bind("Audio", "Volume", 0.25f, "Volume from 0 to 1, before the distance gain.");
-        MaximumDistance = file.Bind("Audio", "MaximumDistance", 30f, "Distance in metres at which a sentry falls silent.");
-        PanelKey = file.Bind("Controls", "PanelKey", KeyCode.P, "Opens the volume panel while looking at a sentry.");
+        Enabled = file.Bind("General", "Enabled", true, "Deployed sentries play music.");
+        AudioFolder = file.Bind("Audio", "AudioFolder", "SentrySound", "Folder of MP3 and WAV files, absolute or relative.");
+        Volume = file.Bind("Audio", "Volume", 0.25f, "Volume from 0 to 1.");
+        MaximumDistance = file.Bind("Audio", "MaximumDistance", 30f, "Metres at which a sentry falls silent.");
+        PanelKey = file.Bind("Controls", "PanelKey", KeyCode.P, "Opens the volume panel.");
     }
 
     /// <summary>Gets whether sentries play music.</summary>
