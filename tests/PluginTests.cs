@@ -37,6 +37,7 @@ public class PluginTests
         Assert.Equal(0.25f * DistanceGain.Evaluate(10, 30), speaker.volume, 4);
         Assert.Equal(1f, speaker.transform.position.z, 4);
         Assert.Contains("Track 1: two (1.0s).", game.Log);
+        Assert.Contains("broken.mp3': Not a valid MPEG file", game.Log);
     }
 
     [Fact]
