@@ -120,12 +120,13 @@ public class PluginTests
         using var game = new Game(master: false);
         game.Spawn(3);
         game.RunUntil(() => game.Log.Contains("Audio library ready"));
-        NetworkAPI.InvokeEvent("SentrySound.PlaybackPlan", new SessionSync.PlanMessage { SessionId = 7, Order = order, Durations = order.Select(_ => 1.0).ToArray(), Elapsed = 0.4 });
+        NetworkAPI.InvokeEvent("SentrySound.PlaybackPlan", new SessionSync.PlanMessage { SessionId = 7, Order = order, Durations = order.Select(_ => 1.0).ToArray(), Elapsed = 0.1 });
+        var sent = System.Diagnostics.Stopwatch.StartNew();
         AudioSource speaker = Game.Speakers.Single();
         game.RunUntil(() => refusal == null ? speaker.isPlaying : game.Log.Contains(refusal));
         game.Frames(3);
         Assert.Equal(refusal == null, speaker.isPlaying);
         if (refusal == null) Assert.Equal("two", speaker.clip.name);
-        if (refusal == null) Assert.InRange(speaker.timeSamples / (double)speaker.clip.frequency, 0.4, 0.6);
+        if (refusal == null) Assert.InRange(speaker.timeSamples / (double)speaker.clip.frequency - sent.Elapsed.TotalSeconds, 0, 0.1);
     }
 }
