@@ -38,6 +38,9 @@ public class PluginTests
         Assert.Equal(1f, speaker.transform.position.z, 4);
         Assert.Contains("Track 1: two (1.0s).", game.Log);
         Assert.Contains("broken.mp3': Not a valid MPEG file", game.Log);
+        game.RunUntil(() => game.Log.Split("Now playing: ").Length == 4);
+        Assert.Equal(3, game.Log.Split("Now playing: ").Skip(1).Select(line => line.Split(';')[0]).Distinct().Count());
+        Assert.InRange(UnityEngine.Object.FindObjectsOfType<AudioClip>().Length, 1, 2);
     }
 
     [Fact]
@@ -112,9 +115,9 @@ public class PluginTests
     }
 
     [Theory]
-    [InlineData(new[] { 1, 0 }, null)]
+    [InlineData(new[] { 1, 0, 2 }, null)]
     [InlineData(new[] { 0, 0 }, "duplicate track index 0")]
-    [InlineData(new[] { 0 }, "it has 1 track(s) and this player has 2")]
+    [InlineData(new[] { 0 }, "it has 1 track(s) and this player has 3")]
     public void ClientFollowsTheMastersPlanOrRefusesIt(int[] order, string refusal)
     {
         using var game = new Game(master: false);
