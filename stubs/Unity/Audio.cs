@@ -57,7 +57,7 @@ public sealed class AudioSource : Behaviour
     /// <summary>The play position, advancing with the clock while playing.</summary>
     public int timeSamples
     {
-        get { Advance(); return _playing ? _startSample + (int)((Time.Now - _startTime) * clip.frequency) : _startSample; }
+        get { Advance(); return _playing ? (int)Position : _startSample; }
         set { _startSample = value; _startTime = Time.Now; }
     }
 
@@ -85,8 +85,10 @@ public sealed class AudioSource : Behaviour
 
     void Advance()
     {
-        if (_playing && (clip == null || _startSample + (Time.Now - _startTime) * clip.frequency >= clip.samples)) Stop();
+        if (_playing && (clip == null || Position >= clip.samples)) Stop();
     }
+
+    double Position => _startSample + (Time.Now - _startTime) * clip.frequency;
 }
 
 public sealed class AudioListener : Behaviour
