@@ -30,6 +30,7 @@ public class CoreTests
         Assert.Equal((0, 0.5), plan.Locate(1.5));
         Assert.Equal((2, 0.5), plan.Locate(6.5));
         Assert.Equal((1, 2.5), plan.Locate(-0.5));
+        Assert.Throws<ArgumentOutOfRangeException>(() => new PlaybackPlan(1, new[] { 1, 0 }, new[] { 1.0, double.PositiveInfinity }));
         Assert.Equal(0, plan.NextIndex(2));
         Assert.Equal(2, plan.NextIndex(1));
         Assert.Equal(Enumerable.Range(0, 9), new PlaybackPlan(1, 9, 42).Order.OrderBy(i => i));

@@ -23,7 +23,7 @@ public sealed class PlaybackPlan
     public PlaybackPlan(int sessionId, int[] order, double[] durations)
     {
         if (sessionId <= 0) throw new ArgumentOutOfRangeException(nameof(sessionId));
-        var validation = Validate(order, durations, true);
+        var validation = Validate(order, durations, false);
         if (!validation.IsValid) throw new ArgumentOutOfRangeException(nameof(order), validation.Error ?? "Invalid playback order.");
 
         SessionId = sessionId;
