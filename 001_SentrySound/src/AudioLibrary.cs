@@ -29,10 +29,11 @@ internal sealed class AudioLibrary : IDisposable
     public AudioLibrary(string folder, ManualLogSource log)
     {
         _log = log;
-        string[] files = Directory.Exists(folder)
+        bool exists = Directory.Exists(folder);
+        string[] files = exists
             ? Directory.GetFiles(folder).Where(IsAudioFile).OrderBy(Path.GetFileName, StringComparer.OrdinalIgnoreCase).ToArray()
             : Array.Empty<string>();
-        if (!Directory.Exists(folder)) log.LogWarning($"Audio folder '{folder}' does not exist; nothing will play.");
+        if (!exists) log.LogWarning($"Audio folder '{folder}' does not exist; nothing will play.");
         else if (files.Length == 0) log.LogWarning($"Audio folder '{folder}' holds no MP3 or WAV files; nothing will play.");
         _scan = Task.Run(() => Scan(files));
     }
