@@ -26,7 +26,7 @@ public sealed class Plugin : BasePlugin
         Log.LogInfo($"Audio host attached to BepInEx manager; flags={_host.gameObject.hideFlags}; active={_host.gameObject.activeInHierarchy}; enabled={_host.enabled}.");
         _harmony = new Harmony("dev.meldara.sentrysound");
         _harmony.PatchAll(typeof(Plugin).Assembly);
-        Log.LogInfo($"{"SentinelaFuracao"} {"1.0.0"} loaded. Waiting for sentries.");
+        Log.LogInfo("SentinelaFuracao 1.0.0 loaded. Waiting for sentries.");
     }
 
     public override bool Unload()
