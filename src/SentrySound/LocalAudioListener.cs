@@ -27,7 +27,7 @@ internal sealed class LocalAudioListener : IDisposable
             return;
         }
 
-        var player = PlayerManager.GetLocalPlayerAgent() ?.TryCast<LocalPlayerAgent>();
+        var player = PlayerManager.GetLocalPlayerAgent()?.TryCast<LocalPlayerAgent>();
         var camera = player != null ? player.FPSCamera : null;
         if (camera == null)
         {
