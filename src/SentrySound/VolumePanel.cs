@@ -73,7 +73,7 @@ internal sealed class VolumePanel
     public void Close()
     {
         if(!IsOpen) return;
-        // Bloqueo inmediato: este mismo frame no debe disparar el juego.
+        // Blocks at once: this same frame must not reach the game.
         IsOpen=false; _target=null;
         _waitingForRelease=true;
         _blockThroughFrame=Time.frameCount + 1;
@@ -82,7 +82,7 @@ internal sealed class VolumePanel
             Cursor.lockState=_previousLock;
             Cursor.visible=_previousVisible;
         }
-        // Al cerrar se guarda: todos los ajustes deben sobrevivir.
+        // Closing saves: every setting must survive.
         if(_dirty) { try { _settings.Save(); _dirty=false; } catch(Exception e) { Plugin.DiagnosticLog?.LogError($"Could not save local Volume: {e}"); } }
         Plugin.DiagnosticLog?.LogInfo($"Local Volume panel closed; volume={_settings.Volume.Value:0.00}.");
     }
