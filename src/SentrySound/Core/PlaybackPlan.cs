@@ -56,7 +56,7 @@ public sealed class PlaybackPlan
         return (Order[0], 0);
     }
 
-    /// <summary>Gets the playlist track that follows the supplied slot.</summary>
+    /// <summary>Gets the playlist track that follows the supplied track in the playback order.</summary>
     public int NextIndex(int playlistTrack)
     {
         int slot = Array.IndexOf(Order, playlistTrack);
